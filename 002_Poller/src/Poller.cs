@@ -24,6 +24,16 @@ namespace Poller
         }
     }
 
+    /// <summary>
+    /// Exception thrown if a server cannot be connected to or queried
+    /// </summary>
+    public class UnableToPollException : Exception
+    {
+        public UnableToPollException(string message) : base(message)
+        {
+        }
+    }
+
     /// <summary>Container Class to hold all the user settings
     /// </summary>
     public class Settings

@@ -168,7 +168,7 @@ namespace Poller
 		public static string GetProgramDataPath()
 		{
 			return Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) +
-				 "\\Easy Server Monitor Complete";
+				 Path.DirectorySeparatorChar + "Easy Server Monitor Complete";
 		}
 		
 		/// <summary>
@@ -220,7 +220,7 @@ namespace Poller
 		/// <returns>Settings</returns>
 		public static Settings LoadSettings()
 		{
-			XmlTextReader XTR = new XmlTextReader(GetProgramDataPath() + "\\Settings.xml"); 
+			XmlTextReader XTR = new XmlTextReader(GetProgramDataPath() + Path.DirectorySeparatorChar + "Settings.xml"); 
 			XTR.XmlResolver = null;
 			Settings s = new Settings();
 			
@@ -317,7 +317,7 @@ namespace Poller
 		/// <param name="s">Settings object to save</param>
 		public static void SaveSettings(Settings s)
 		{
-			XmlTextWriter XTW = new XmlTextWriter(GetProgramDataPath() + "\\Settings.xml", System.Text.Encoding.ASCII);
+			XmlTextWriter XTW = new XmlTextWriter(GetProgramDataPath() + Path.DirectorySeparatorChar + "Settings.xml", System.Text.Encoding.ASCII);
 			XTW.WriteStartElement("root"); 
 				XTW.WriteStartElement("askforstartup");
 					string val = (s.AskForRunAtStartup) ? "1" : "0";
@@ -378,7 +378,7 @@ namespace Poller
 		/// <param name="password"></param>
 		public static void SaveDefaultCredentials(string domain, string username, string password)
 		{
-			XmlTextWriter XTW = new XmlTextWriter(GetProgramDataPath() + "\\Credentials.xml", System.Text.Encoding.ASCII); 
+			XmlTextWriter XTW = new XmlTextWriter(GetProgramDataPath() + Path.DirectorySeparatorChar + "Credentials.xml", System.Text.Encoding.ASCII); 
 				XTW.WriteStartElement("root"); 
 					XTW.WriteStartElement("domain");
 						XTW.WriteAttributeString("val", Utilities.EncryptString(domain, pass, salt, algo, iterations, vector, keysize));
@@ -401,7 +401,7 @@ namespace Poller
 		/// <returns>String date of first run, empty string if error</returns>
 		public static string GetFirstRunDate()
 		{
-			XmlTextReader XTR = new XmlTextReader(GetProgramDataPath() + "\\RunDetail.xml");
+			XmlTextReader XTR = new XmlTextReader(GetProgramDataPath() + Path.DirectorySeparatorChar + "RunDetail.xml");
 			XTR.XmlResolver = null;
 			string fromFile = "";
 			
@@ -431,7 +431,7 @@ namespace Poller
 		/// <param name="date">year-month-day</param>
 		public static void SaveFirstRunDate(string date)
 		{
-			XmlTextWriter XTW = new XmlTextWriter(GetProgramDataPath() + "\\RunDetail.xml", System.Text.Encoding.ASCII); 
+			XmlTextWriter XTW = new XmlTextWriter(GetProgramDataPath() + Path.DirectorySeparatorChar + "RunDetail.xml", System.Text.Encoding.ASCII); 
 				XTW.WriteStartElement("root"); 
 					XTW.WriteStartElement("rundetail");
 						XTW.WriteAttributeString("val", Utilities.EncryptString(date, pass, salt, algo, iterations, vector, keysize));
@@ -446,7 +446,7 @@ namespace Poller
 		/// <returns>ArrayList = 0:Domain 1:Username 2:Password</returns>
 		public static ArrayList GetDefaultCredentials()
 		{
-			XmlTextReader XTR = new XmlTextReader(GetProgramDataPath() + "\\Credentials.xml");
+			XmlTextReader XTR = new XmlTextReader(GetProgramDataPath() + Path.DirectorySeparatorChar + "Credentials.xml");
 			XTR.XmlResolver = null;
 			
 			string domain = "";
@@ -609,7 +609,7 @@ namespace Poller
 		/// <param name="code">(optional - pass in "" to do nothing)</param>
 		public static void WriteRegistration(string code)
 		{
-			XmlTextWriter XTW = new XmlTextWriter(GetProgramDataPath() + "\\Registration.xml", System.Text.Encoding.ASCII);
+			XmlTextWriter XTW = new XmlTextWriter(GetProgramDataPath() + Path.DirectorySeparatorChar + "Registration.xml", System.Text.Encoding.ASCII);
 			XTW.WriteStartElement("root"); 
 				XTW.WriteStartElement("regcode");
 					XTW.WriteAttributeString("val", Utilities.EncryptString(code, pass, salt, algo, iterations, vector, keysize));
@@ -623,7 +623,7 @@ namespace Poller
 		/// </summary>
 		public static string GetRegistrationKey()
 		{
-			XmlTextReader XTR = new XmlTextReader(GetProgramDataPath() + "\\Registration.xml");
+			XmlTextReader XTR = new XmlTextReader(GetProgramDataPath() + Path.DirectorySeparatorChar + "Registration.xml");
 			XTR.XmlResolver = null;
 			string regCode = "";
 			
@@ -879,7 +879,7 @@ namespace Poller
 		/// <param name="servers">list of server to save</param>
 		public static void SaveServerList(List<ServerInfo> servers)
 		{
-			XmlTextWriter XTW = new XmlTextWriter(GetProgramDataPath() + "\\ServerList.xml", System.Text.Encoding.ASCII);
+			XmlTextWriter XTW = new XmlTextWriter(GetProgramDataPath() + Path.DirectorySeparatorChar + "ServerList.xml", System.Text.Encoding.ASCII);
 			XTW.WriteStartElement("root"); 
 				XTW.WriteStartElement("serverlist"); 
 					XTW.WriteStartElement("servers"); 
@@ -951,7 +951,7 @@ namespace Poller
 		/// </summary>
 		public static bool DoesLogFileExist()
 		{
-			return File.Exists(Utilities.GetProgramDataPath() + "\\DataLogs.hdl");
+			return File.Exists(Utilities.GetProgramDataPath() + Path.DirectorySeparatorChar + "DataLogs.hdl");
 		}
 		
 		/// <summary>
@@ -959,7 +959,7 @@ namespace Poller
 		/// </summary>
 		public static SQLiteConnection ConnectToLogDB()
 		{
-			SQLiteConnection c = new SQLiteConnection("Data Source=" + GetProgramDataPath() + "\\DataLogs.hdl;Compress=True;");
+			SQLiteConnection c = new SQLiteConnection("Data Source=" + GetProgramDataPath() + Path.DirectorySeparatorChar + "DataLogs.hdl;Compress=True;");
 			c.Open();
 			return c;
 		}
@@ -1753,7 +1753,7 @@ namespace Poller
 		/// <returns>List of server</returns>
 		public static List<ServerInfo> LoadServerList()
 		{
-			XmlTextReader XTR = new XmlTextReader(GetProgramDataPath() + "\\ServerList.xml");
+			XmlTextReader XTR = new XmlTextReader(GetProgramDataPath() + Path.DirectorySeparatorChar + "ServerList.xml");
 			XTR.XmlResolver = null;
 			List<ServerInfo> list = new List<ServerInfo>();
 			ServerInfo current = null;
@@ -1894,6 +1894,7 @@ namespace Poller
 			{
 				rdr.Read();
 				int id = rdr.GetInt32(0);
+				rdr.Close();
 				CloseDBConnection(c);
 				return id;
 			}
@@ -1927,6 +1928,7 @@ namespace Poller
 			{
 				rdr.Read();
 				int id = rdr.GetInt32(0);
+				rdr.Close();
 				CloseDBConnection(c);
 				return id;
 			}
@@ -2041,6 +2043,7 @@ namespace Poller
 			{
 				rdr.Read();
 				int id = rdr.GetInt32(0);
+				rdr.Close();
 				CloseDBConnection(c);
 				return id;
 			}
