@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Poller;
 using Xunit;
@@ -16,6 +17,18 @@ namespace Tests
         protected static readonly string Folder = Utilities.GetProgramDataPath();
         static readonly string Saved = Folder + ".saved-by-tests";
 
+        readonly List<string> hostFiles = new List<string>();
+
+        /// <summary>
+        /// Describes a Windows host to the System.Management stand-in; removed after the test.
+        /// </summary>
+        protected void WriteHost(string server, string xml)
+        {
+            string file = Path.Combine(Environment.GetEnvironmentVariable("MANAGEMENT_HOSTS"), server + ".xml");
+            File.WriteAllText(file, xml);
+            hostFiles.Add(file);
+        }
+
         protected DataFolderTest()
         {
             if (Directory.Exists(Saved))
@@ -32,6 +45,7 @@ namespace Tests
 
         public virtual void Dispose()
         {
+            hostFiles.ForEach(File.Delete);
             Directory.Delete(Folder, true);
             if (Directory.Exists(Saved))
                 Directory.Move(Saved, Folder);
