@@ -194,6 +194,17 @@ namespace PollerService
                 poller.Server = Server.ServerName;
                 poller.DriveLetter = drive;
 
+                if (Server.AccessDomain != "")
+                {
+                    poller.Username = Server.AccessDomain.Trim() + "\\" + Server.AccessUsername.Trim();
+                }
+                else
+                {
+                    poller.Username = Server.AccessUsername.Trim();
+                }
+
+                poller.Password = Server.AccessPassword;
+
                 try
                 {
                     poller.DoPoll();
