@@ -29,6 +29,21 @@ namespace Tests
             hostFiles.Add(file);
         }
 
+        /// <summary>
+        /// The host "alpha", reached as CORP\admin with password "pw"
+        /// </summary>
+        protected void WriteAlphaHost()
+        {
+            WriteHost("alpha", @"<host username='CORP\admin' password='pw'>
+  <Win32_LogicalDisk DeviceID='C:' Size='1000' FreeSpace='250' DriveType='3' />
+  <Win32_LogicalDisk DeviceID='Z:' Size='500' FreeSpace='100' DriveType='4' />
+  <Win32_Service Name='Browser' DisplayName='Computer Browser' State='Running' />
+  <Win32_Service Name='Spooler' DisplayName='Print Spooler' State='Stopped' />
+  <Win32_Process Name='explorer.exe' />
+  <Win32_Process Name=""O'Brien\x.exe"" />
+</host>");
+        }
+
         protected DataFolderTest()
         {
             if (Directory.Exists(Saved))

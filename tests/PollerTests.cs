@@ -10,14 +10,7 @@ namespace Tests
         public PollerTests()
         {
             Utilities.CreateLogFile();
-            WriteHost("alpha", @"<host username='CORP\admin' password='pw'>
-  <Win32_LogicalDisk DeviceID='C:' Size='1000' FreeSpace='250' DriveType='3' />
-  <Win32_LogicalDisk DeviceID='Z:' Size='500' FreeSpace='100' DriveType='4' />
-  <Win32_Service Name='Browser' DisplayName='Computer Browser' State='Running' />
-  <Win32_Service Name='Spooler' DisplayName='Print Spooler' State='Stopped' />
-  <Win32_Process Name='explorer.exe' />
-  <Win32_Process Name=""O'Brien\x.exe"" />
-</host>");
+            WriteAlphaHost();
         }
 
         static T OnAlpha<T>(T poller) where T : LoginPoller
@@ -31,7 +24,7 @@ namespace Tests
         [Fact]
         public void DrivePollGivesSpaceAndThrowsForMissingUnreachableAndDisabled()
         {
-            DrivePoller dp = OnAlpha(new DrivePoller());
+            Poller.DrivePoller dp = OnAlpha(new Poller.DrivePoller());
             dp.DriveLetter = "C";
             dp.DoPoll();
             Assert.Equal(1000, dp.TotalSpace);
@@ -53,7 +46,7 @@ namespace Tests
         [Fact]
         public void DriveListLeavesOutNetworkDrivesOnRequest()
         {
-            DrivePoller dp = OnAlpha(new DrivePoller());
+            Poller.DrivePoller dp = OnAlpha(new Poller.DrivePoller());
             Assert.Equal(new[] { "C:", "Z:" }, dp.GetListOfDrives(true));
             Assert.Equal(new[] { "C:" }, dp.GetListOfDrives(false));
         }

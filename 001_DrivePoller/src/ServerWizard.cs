@@ -974,7 +974,7 @@ namespace DrivePoller
 
         private void btnReloadDrives_Click(object sender, EventArgs e)
         {
-
+            PopulateDriveList();
         }
 
         private void btnAddServer_Click(object sender, EventArgs e)
