@@ -126,6 +126,19 @@ namespace Tests
                 Assert.Empty(info.PolledDrives);
                 Assert.Empty(Selected(LoadTab(wizard, 1, "listDrives", 1)));
             }
+            info = Alpha();
+            info.AccessPassword = "wrong";
+            info.PolledDrives.Add("C");
+            info.PolledServices.Add(new ServiceDetails { Name = "Spooler", DisplayName = "Print Spooler" });
+            using (ServerWizard wizard = new ServerWizard(info))
+            {
+                wizard.Show();
+                LoadTab(wizard, 1, "listDrives", 1);
+                LoadTab(wizard, 2, "listServices", 1).SetSelected(0, true);
+                Find<Button>(wizard, "btnAddServer").PerformClick();
+                Assert.Equal(new[] { "C" }, info.PolledDrives);
+                Assert.Equal("Print Spooler", info.PolledServices.Single().DisplayName);
+            }
         }
 
         [Fact]
@@ -175,8 +188,11 @@ namespace Tests
             info.ServerDisplayName = "Alpha Server";
             using (PollerWindow window = new PollerWindow())
             {
-                window.SetServerPoller(new ServerPoller(info));
+                ServerPoller wide = new ServerPoller(info);
+                wide.Width = 400;
+                window.SetServerPoller(wide);
                 Assert.Equal("Alpha Server", window.Text);
+                Assert.Equal(400, window.ClientSize.Width);
             }
         }
 

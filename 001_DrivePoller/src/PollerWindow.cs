@@ -15,12 +15,13 @@ namespace DrivePoller
         }
 
         public void SetServerPoller(ServerPoller p) {
+            // The border is fixed, so this size stays as set from the panel's dimensions. It is set
+            // before docking, which stretches the panel to the form's width.
+            this.ClientSize = new System.Drawing.Size(p.Width, p.Height);
             this.Controls.Add(p);
             p.Dock = DockStyle.Top;
             p.Invalidate();
             p.Show();
-            // The border is fixed, so this size stays as set from the panel's dimensions.
-            this.ClientSize = new System.Drawing.Size(p.Width, p.Height);
 
             // A display name that is empty or only whitespace counts as unset, so the window is
             // titled with the server name instead.

@@ -62,6 +62,13 @@ namespace DrivePoller
         bool firstDrivesRun = true;
         bool firstServicesRun = true;
         bool firstProcessesRun = true;
+        /// <summary>
+        /// True while a list holds real entries: the saved ones, or those of its last load. A list
+        /// that shows only its loading or error row leaves the ticks saved in si as they are.
+        /// </summary>
+        bool drivesListed = true;
+        bool servicesListed = true;
+        bool processesListed = true;
         Thread listDrivesThread;
         Thread listServicesThread;
         Thread listProcessesThread;
@@ -604,10 +611,10 @@ namespace DrivePoller
             si.AccessUsername = txtUsername.Text.Trim();
             si.AccessPassword = txtPassword.Text;
 
-            // On later loads the list holds real entries, so the user's current ticks are saved
+            // On later loads, once the list holds real entries, the user's current ticks are saved
             // into si first. That lets UpdateProcessList reselect them once the new list arrives.
             // On the first load there is nothing real to save.
-            if (!firstProcessesRun)
+            if (!firstProcessesRun && processesListed)
             {
                 si.PolledProcesses.Clear();
                 foreach (int i in listProcesses.SelectedIndices)
@@ -619,6 +626,7 @@ namespace DrivePoller
             firstProcessesRun = false;
             listProcesses.Items.Clear();
             listProcesses.Items.Add("Loading process list...");
+            processesListed = false;
 
             ThreadStart threadStart = new ThreadStart(ThreadLoadProcesses);
             listProcessesThread = new Thread(threadStart);
@@ -655,7 +663,7 @@ namespace DrivePoller
 
             // Saves the current ticks into si before the list is replaced, so UpdateServiceList
             // can reselect them after the reload.
-            if (!firstServicesRun)
+            if (!firstServicesRun && servicesListed)
             {
                 si.PolledServices.Clear();
                 ServiceDetails service;
@@ -672,6 +680,7 @@ namespace DrivePoller
             firstServicesRun = false;
             listServices.Items.Clear();
             listServices.Items.Add("Loading service list...");
+            servicesListed = false;
 
 
             ThreadStart threadStart = new ThreadStart(ThreadLoadServices);
@@ -709,7 +718,7 @@ namespace DrivePoller
 
             // Saves the current ticks into si before the list is replaced, so UpdateDriveList can
             // reselect them after the reload.
-            if (!firstDrivesRun)
+            if (!firstDrivesRun && drivesListed)
             {
                 si.PolledDrives.Clear();
                 foreach (int i in listDrives.SelectedIndices)
@@ -721,6 +730,7 @@ namespace DrivePoller
             firstDrivesRun = false;
             listDrives.Items.Clear();
             listDrives.Items.Add("Loading drive list...");
+            drivesListed = false;
 
             ThreadStart threadStart = new ThreadStart(ThreadLoadDrives);
             listDrivesThread = new Thread(threadStart);
@@ -747,7 +757,7 @@ namespace DrivePoller
             }
             if (si.AccessPassword != "")
             {
-                dp.Password = si.AccessPassword.Trim();
+                dp.Password = si.AccessPassword;
             }
 
             dp.Server = si.ServerName;
@@ -796,7 +806,7 @@ namespace DrivePoller
             }
             if (si.AccessPassword != "")
             {
-                sp.Password = si.AccessPassword.Trim();
+                sp.Password = si.AccessPassword;
             }
 
             sp.Server = si.ServerName;
@@ -838,7 +848,7 @@ namespace DrivePoller
             }
             if (si.AccessPassword != "")
             {
-                pp.Password = si.AccessPassword.Trim();
+                pp.Password = si.AccessPassword;
             }
 
             pp.Server = si.ServerName;
@@ -890,6 +900,7 @@ namespace DrivePoller
                 }
             }
             fullRefresh = false;
+            drivesListed = true;
         }
 
         public void ShowProcessListError(List<String> processes)
@@ -913,6 +924,7 @@ namespace DrivePoller
                 }
             }
             fullRefresh = false;
+            processesListed = true;
         }
         public void ShowServiceListError(List<ServiceDetails> drives)
         {
@@ -945,6 +957,7 @@ namespace DrivePoller
                 }
             }
             fullRefresh = false;
+            servicesListed = true;
         }
 
         private void btnTestLogin_Click(object sender, EventArgs e)
@@ -1007,29 +1020,38 @@ namespace DrivePoller
             si.ServerName = txtHostname.Text.Trim();
 
 
-            si.PolledDrives.Clear();
-            si.PolledProcesses.Clear();
-            si.PolledServices.Clear();
-
+            // A list that shows only its loading or error row keeps the ticks already saved in si.
             int i = 0;
-            for (i = 0; i < listDrives.SelectedIndices.Count; i++)
+            if (drivesListed)
             {
-                si.PolledDrives.Add(listDrives.Items[listDrives.SelectedIndices[i]].ToString());
+                si.PolledDrives.Clear();
+                for (i = 0; i < listDrives.SelectedIndices.Count; i++)
+                {
+                    si.PolledDrives.Add(listDrives.Items[listDrives.SelectedIndices[i]].ToString());
+                }
             }
 
-            for (i = 0; i < listProcesses.SelectedIndices.Count; i++)
+            if (processesListed)
             {
-                si.PolledProcesses.Add(listProcesses.Items[listProcesses.SelectedIndices[i]].ToString());
+                si.PolledProcesses.Clear();
+                for (i = 0; i < listProcesses.SelectedIndices.Count; i++)
+                {
+                    si.PolledProcesses.Add(listProcesses.Items[listProcesses.SelectedIndices[i]].ToString());
+                }
             }
 
             // Each selected index is mapped through serviceValues to the service Name. The shown
             // text becomes the DisplayName.
-            for (i = 0; i < listServices.SelectedIndices.Count; i++)
+            if (servicesListed)
             {
-                ServiceDetails service;
-                service.Name = serviceValues[listServices.SelectedIndices[i]];
-                service.DisplayName = listServices.Items[listServices.SelectedIndices[i]].ToString();
-                si.PolledServices.Add(service);
+                si.PolledServices.Clear();
+                for (i = 0; i < listServices.SelectedIndices.Count; i++)
+                {
+                    ServiceDetails service;
+                    service.Name = serviceValues[listServices.SelectedIndices[i]];
+                    service.DisplayName = listServices.Items[listServices.SelectedIndices[i]].ToString();
+                    si.PolledServices.Add(service);
+                }
             }
 
             DialogResult = DialogResult.OK;
@@ -1039,9 +1061,11 @@ namespace DrivePoller
 
         private void btnBrowse_Click(object sender, EventArgs e)
         {
-            ServerList sl = new ServerList();
-            sl.ShowDialog();
-            txtHostname.Text = sl.SelectedServer;
+            using (ServerList sl = new ServerList())
+            {
+                sl.ShowDialog();
+                txtHostname.Text = sl.SelectedServer;
+            }
         }
 
         /// <summary>
