@@ -90,7 +90,9 @@ namespace Tests
             Utilities.SendEmailAlert("alpha", "first");
             Utilities.SendEmailAlert("alpha", "second");
             Utilities.SendEmailAlert("beta", "third");
-            Assert.Equal(2, mail.Messages.Length);
+            Utilities.SendEmailAlert("gamma", "not yet in the log");
+            Utilities.SendEmailAlert("delta", "not yet in the log");
+            Assert.Equal(4, mail.Messages.Length);
             Assert.Contains("Server: alpha", mail.Messages[0]);
             Assert.Contains("first", mail.Messages[0]);
             Assert.Contains("third", mail.Messages[1]);

@@ -399,17 +399,19 @@ namespace Poller
                 ObjectQuery query =
                     new ObjectQuery("SELECT * FROM Win32_Process WHERE Name = '" + EscapeWqlString(processName) +
                                     "'");
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
-                ManagementObjectCollection queryCollection = searcher.Get();
-                // The result count alone decides the status: any number of matching instances
-                // means running, none means not running.
-                if (queryCollection.Count == 0)
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query))
+                using (ManagementObjectCollection queryCollection = searcher.Get())
                 {
-                    processStatus = false;
-                }
-                else
-                {
-                    processStatus = true;
+                    // The result count alone decides the status: any number of matching instances
+                    // means running, none means not running.
+                    if (queryCollection.Count == 0)
+                    {
+                        processStatus = false;
+                    }
+                    else
+                    {
+                        processStatus = true;
+                    }
                 }
             }
             catch (Exception e)
@@ -511,35 +513,39 @@ namespace Poller
                 throw new UnableToPollException("Error: Unable to poll server - " + e.Message);
             }
 
-            // An empty result is reported as ServiceNotFoundException rather than
-            // UnableToPollException, so callers can tell a missing service from a failed
-            // connection.
-            if (queryCollection != null && queryCollection.Count == 0)
+            using (searcher)
+            using (queryCollection)
             {
-                throw new ServiceNotFoundException("Service named " + serviceName + " was not found on server " +
-                                                   server_name);
-            }
-
-            try
-            {
-                foreach (ManagementObject service in queryCollection)
+                // An empty result is reported as ServiceNotFoundException rather than
+                // UnableToPollException, so callers can tell a missing service from a failed
+                // connection.
+                if (queryCollection != null && queryCollection.Count == 0)
                 {
-                    if ((service["State"]).ToString() == "Running")
-                    {
-                        serviceStatus = true;
-                    }
-                    else
-                    {
-                        serviceStatus = false;
-                    }
-                    // Only the first result sets ServiceStatus. Any state other than the exact
-                    // string "Running", including "Start Pending", counts as not running.
-                    break;
+                    throw new ServiceNotFoundException("Service named " + serviceName + " was not found on server " +
+                                                       server_name);
                 }
-            }
-            catch (Exception e)
-            {
-                throw new UnableToPollException("Unable to Poll: " + e.Message);
+
+                try
+                {
+                    foreach (ManagementObject service in queryCollection)
+                    {
+                        if ((service["State"]).ToString() == "Running")
+                        {
+                            serviceStatus = true;
+                        }
+                        else
+                        {
+                            serviceStatus = false;
+                        }
+                        // Only the first result sets ServiceStatus. Any state other than the exact
+                        // string "Running", including "Start Pending", counts as not running.
+                        break;
+                    }
+                }
+                catch (Exception e)
+                {
+                    throw new UnableToPollException("Unable to Poll: " + e.Message);
+                }
             }
         }
 
@@ -721,38 +727,42 @@ namespace Poller
                 throw new UnableToPollException("Error: Unable to Poll Drive - " + e.Message);
             }
 
-            if ((queryCollection != null) && (queryCollection.Count == 0))
+            using (searcher)
+            using (queryCollection)
             {
-                throw new DriveLetterNotFoundException("Drive letter " + drive + " not found on server " +
-                                                       server_name);
-            }
-
-            if (queryCollection == null)
-            {
-                throw new UnableToPollException("Error: Unable to Poll Drive");
-            }
-
-            try
-            {
-                foreach (ManagementObject drive_query in queryCollection)
+                if ((queryCollection != null) && (queryCollection.Count == 0))
                 {
-                    // Size or FreeSpace can be null for drives with no media, so ToString throws
-                    // and this surfaces as UnableToPollException.
-                    total_space = long.Parse((drive_query["Size"]).ToString());
-                    free_space = long.Parse((drive_query["FreeSpace"]).ToString());
-                    // Both values are cast to double before dividing, so the result is a fraction
-                    // rather than a truncated long. Example: 25 GB free of 100 GB gives 0.25,
-                    // stored as 25. A zero Size does not throw here; it yields NaN or infinity.
-                    double percent = (double) free_space/(double) total_space;
-                    percentage = percent*100;
-                    // Only the first matching disk is read; the DeviceID filter should return at
-                    // most one.
-                    break;
+                    throw new DriveLetterNotFoundException("Drive letter " + drive + " not found on server " +
+                                                           server_name);
                 }
-            }
-            catch (Exception e)
-            {
-                throw new UnableToPollException("Unable to Poll: " + e.Message);
+
+                if (queryCollection == null)
+                {
+                    throw new UnableToPollException("Error: Unable to Poll Drive");
+                }
+
+                try
+                {
+                    foreach (ManagementObject drive_query in queryCollection)
+                    {
+                        // Size or FreeSpace can be null for drives with no media, so ToString throws
+                        // and this surfaces as UnableToPollException.
+                        total_space = long.Parse((drive_query["Size"]).ToString());
+                        free_space = long.Parse((drive_query["FreeSpace"]).ToString());
+                        // Both values are cast to double before dividing, so the result is a fraction
+                        // rather than a truncated long. Example: 25 GB free of 100 GB gives 0.25,
+                        // stored as 25. A zero Size does not throw here; it yields NaN or infinity.
+                        double percent = (double) free_space/(double) total_space;
+                        percentage = percent*100;
+                        // Only the first matching disk is read; the DeviceID filter should return at
+                        // most one.
+                        break;
+                    }
+                }
+                catch (Exception e)
+                {
+                    throw new UnableToPollException("Unable to Poll: " + e.Message);
+                }
             }
         }
 

@@ -1254,6 +1254,7 @@ namespace Poller
 			}
 			else
 			{
+				rdr.Close();
 				CloseDBConnection(c);
 				return -1;
 			}
@@ -1272,6 +1273,9 @@ namespace Poller
 		public static void SendEmailAlert(string server, string emailMessage)
 		{
 			int serverid = Utilities.GetServerDatabaseID(server);
+			//a server not yet in the log gets its id here, so it does not share -1 with the others
+			if(serverid == -1)
+				serverid = Utilities.AddServerDatabaseID(server);
 				
 			int hourSinceLastAlert = Utilities.GetHoursSinceLastAlert(serverid);
 			
@@ -1827,9 +1831,12 @@ namespace Poller
 						}
 					}
 				}
-				XTR.Close();
 			}
 			catch{}
+			finally
+			{
+				XTR.Close();
+			}
 			return list;
 		}
 		
@@ -1899,6 +1906,7 @@ namespace Poller
 				return id;
 			}
 			
+			rdr.Close();
 			CloseDBConnection(c);
 			return -1;
 		}
@@ -1933,6 +1941,7 @@ namespace Poller
 				return id;
 			}
 			
+			rdr.Close();
 			CloseDBConnection(c);
 			return -1;
 		}
@@ -1974,10 +1983,12 @@ namespace Poller
 			{
 				rdr.Read();
 				int newId = rdr.GetInt32(0);
+				rdr.Close();
 				CloseDBConnection(c);
 				return newId;
 			}
 			
+			rdr.Close();
 			CloseDBConnection(c);
 			return -1;
 		}
@@ -2048,6 +2059,7 @@ namespace Poller
 				return id;
 			}
 			
+			rdr.Close();
 			CloseDBConnection(c);
 			return -1;
 		}
@@ -2083,10 +2095,12 @@ namespace Poller
 			{
 				rdr.Read();
 				int newId = rdr.GetInt32(0);
+				rdr.Close();
 				CloseDBConnection(c);
 				return newId;
 			}
 			
+			rdr.Close();
 			CloseDBConnection(c);
 			return -1;
 		}

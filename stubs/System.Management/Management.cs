@@ -67,7 +67,7 @@ namespace System.Management
         internal string QueryString { get; }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         static readonly Regex Wql = new Regex(
             @"^\s*SELECT\s+.+?\s+FROM\s+(\w+)(?:\s+WHERE\s+(\w+)\s*(=|!=)\s*(?:'((?:[^'\\]|\\.)*)'|(-?\d+)))?\s*$",
@@ -110,9 +110,16 @@ namespace System.Management
             }
             return new ManagementObjectCollection(found);
         }
+
+        /// <summary>
+        /// Holds nothing open: the host file is read whole.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         readonly List<ManagementObject> items;
 
@@ -129,6 +136,11 @@ namespace System.Management
         public IEnumerator GetEnumerator()
         {
             return items.GetEnumerator();
+        }
+
+        public void Dispose()
+        {
+            items.Clear();
         }
     }
 
