@@ -132,12 +132,17 @@ namespace Tests
         {
             WriteHost("svc", "<host><Win32_Service Name='Spooler' DisplayName='Print Spooler' State='Stopped' /></host>");
             WriteHost("proc", "<host><Win32_Process Name='explorer.exe' /></host>");
+            WriteHost("mixed", "<host><Win32_LogicalDisk DeviceID='D:' Size='1000' FreeSpace='900' DriveType='3' /><Win32_Service Name='Spooler' State='Running' /></host>");
+            ServerInfo mixed = Server("mixed", "Q", "Missing", null);
+            mixed.PolledDrives.Add("D");
+            mixed.PolledServices.Add(new ServiceDetails { Name = "Spooler", DisplayName = "Print Spooler" });
             Utilities.SaveServerList(new List<ServerInfo>
             {
                 Server("alpha", "C", null, null),
                 Server("svc", null, "Spooler", null),
                 Server("proc", null, null, "notepad.exe"),
-                Server("gone", "C", null, null)
+                Server("gone", "C", null, null),
+                mixed
             });
             new PollerServiceRunner().DoPoll();
 
@@ -150,7 +155,9 @@ namespace Tests
             Assert.Equal("Stopped", processes.Single()[4]);
             Assert.Contains("Process 'notepad.exe' was not running on the server.", mail.WaitFor("Server: proc"));
             Assert.Contains("Could not connect to drive 'C' on the server.", mail.WaitFor("Server: gone"));
-            ArrayList error = (ArrayList)Utilities.LoadErrorLogFile()[0];
+            Assert.Equal(10, ((ArrayList)DriveEntries("mixed")[0])[7]);
+            Assert.Equal("Running", WaitFor(() => Utilities.GetServiceLogEntries("mixed", DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1), -1), e => e.Count > 0).Single()[4]);
+            ArrayList error = Utilities.LoadErrorLogFile().Cast<ArrayList>().First(e => (string)e[0] == "gone");
             Assert.Equal("gone", error[0]);
             Assert.StartsWith("Unable to poll drive C on server gone.", (string)error[2]);
         }

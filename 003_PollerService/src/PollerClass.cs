@@ -143,15 +143,15 @@ namespace PollerService
                 {
                     Utilities.LogError("Unable to poll service '" + rp.ServiceName + "' on server " + rp.Server + ".  " + utp.Message, Server.ServerName);
                     Utilities.SendEmailAlert(rp.Server, "Cannot connect to server to poll.");
-                    // As with processes, a failure stops the rest of this server's services for
-                    // this pass.
+                    // As with processes, a connection failure stops the rest of this server's
+                    // services for this pass.
                     return;
                 }
                 catch (ServiceNotFoundException snf)
                 {
                     Utilities.LogError("Unable to poll service '" + rp.ServiceName + "' on server " + rp.Server + ": Service not found!  " + snf.Message, Server.ServerName);
                     Utilities.SendEmailAlert(rp.Server, "Service " + rp.ServiceName + " not found on the server.");
-                    return;
+                    continue;
                 }
                 catch (PollerDisabledException pdise)
                 {
@@ -213,15 +213,15 @@ namespace PollerService
                 {
                     Utilities.LogError("Unable to poll drive " + poller.DriveLetter + " on server " + poller.Server + ".  " + utp.Message, Server.ServerName);
                     Utilities.SendEmailAlert(poller.Server, "Could not connect to drive '" + poller.DriveLetter + "' on the server.");
-                    // A failure on one drive skips the remaining drives of this server until the
-                    // next pass.
+                    // A connection failure on one drive skips the remaining drives of this server
+                    // until the next pass; a missing drive skips only itself.
                     return;
                 }
                 catch (DriveLetterNotFoundException dnf)
                 {
                     Utilities.LogError("Unable to poll drive " + poller.DriveLetter + " on server " + poller.Server + ": Drive not found!  " + dnf.Message, Server.ServerName);
                     Utilities.SendEmailAlert(poller.Server, "Drive '" + poller.DriveLetter + "' was not found on the server.");
-                    return;
+                    continue;
                 }
                 catch (PollerDisabledException pdise)
                 {
