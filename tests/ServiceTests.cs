@@ -109,6 +109,8 @@ namespace Tests
             Assert.NotEqual("", Utilities.GetFirstRunDate());
             Assert.Contains("You have 29 days remaining", mail.WaitFor("NOT REGISTERED"));
             Assert.Equal(90, ((ArrayList)DriveEntries("alpha")[0])[7]);
+            // the alert is the poll thread's last step; left running, it would alert into the next test
+            Assert.Contains("Drive 'C' is 90% full.", mail.WaitFor("Server: alpha"));
 
             Call(runner, "OnStop");
             Assert.True(PollThread(runner).Join(10000));
