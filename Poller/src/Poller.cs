@@ -236,7 +236,6 @@ namespace Poller
             if (server_name.Trim() == "")
                 return false;
 
-            ConnectionOptions options = new ConnectionOptions();
             ManagementScope scope = new ManagementScope(@"\\" + server_name +
                                                         @"\root\cimv2");
             // An empty username or password leaves the scope option unset, so the connection uses
@@ -299,7 +298,6 @@ namespace Poller
         {
             List<string> retval = new List<string>();
 
-            ConnectionOptions options = new ConnectionOptions();
             ManagementScope scope = new ManagementScope(@"\\" + server_name +
                                                         @"\root\cimv2");
 
@@ -351,9 +349,9 @@ namespace Poller
 
             try
             {
-                foreach (ManagementObject service in queryCollection)
+                foreach (ManagementObject process in queryCollection)
                 {
-                    retval.Add((service["Name"]).ToString());
+                    retval.Add((process["Name"]).ToString());
                 }
             }
             catch (Exception e)
@@ -374,7 +372,6 @@ namespace Poller
                 throw new PollerDisabledException("Poller Disabled");
             }
 
-            ConnectionOptions options = new ConnectionOptions();
             ManagementScope scope = new ManagementScope(@"\\" + server_name +
                                                         @"\root\cimv2");
 
@@ -470,7 +467,6 @@ namespace Poller
                 throw new PollerDisabledException("Poller Disabled");
             }
 
-            ConnectionOptions options = new ConnectionOptions();
             ManagementScope scope = new ManagementScope(@"\\" + server_name +
                                                         @"\root\cimv2");
             // These assignments are wrapped so that any exception from the options is reported as
@@ -557,7 +553,6 @@ namespace Poller
         {
             List<ServiceDetails> retval = new List<ServiceDetails>();
 
-            ConnectionOptions options = new ConnectionOptions();
             ManagementScope scope = new ManagementScope(@"\\" + server_name +
                                                         @"\root\cimv2");
 
@@ -682,7 +677,6 @@ namespace Poller
                 throw new PollerDisabledException("Poller Disabled");
             }
 
-            ConnectionOptions options = new ConnectionOptions();
             ManagementScope scope = new ManagementScope(@"\\" + server_name +
                                                         @"\root\cimv2");
 
@@ -749,10 +743,10 @@ namespace Poller
                         // and this surfaces as UnableToPollException.
                         total_space = long.Parse((drive_query["Size"]).ToString());
                         free_space = long.Parse((drive_query["FreeSpace"]).ToString());
-                        // Both values are cast to double before dividing, so the result is a fraction
+                        // Free space is cast to double before dividing, so the result is a fraction
                         // rather than a truncated long. Example: 25 GB free of 100 GB gives 0.25,
                         // stored as 25. A zero Size does not throw here; it yields NaN or infinity.
-                        double percent = (double) free_space/(double) total_space;
+                        double percent = (double) free_space/total_space;
                         percentage = percent*100;
                         // Only the first matching disk is read; the DeviceID filter should return at
                         // most one.
@@ -775,7 +769,6 @@ namespace Poller
         {
             List<string> retval = new List<string>();
 
-            ConnectionOptions options = new ConnectionOptions();
             ManagementScope scope = new ManagementScope(@"\\" + server_name +
                                                         @"\root\cimv2");
 

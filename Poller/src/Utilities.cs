@@ -87,9 +87,9 @@ namespace Poller
 				//use authentication if required
 				if(s.EmailRequiresAuth)
 				{
-					NetworkCredential log = new NetworkCredential(s.EmailUsername, s.EmailPassword);
+					NetworkCredential credential = new NetworkCredential(s.EmailUsername, s.EmailPassword);
 	                client.UseDefaultCredentials = false;
-	                client.Credentials = log;
+	                client.Credentials = credential;
 				}
 				
 				//send the message
@@ -240,7 +240,6 @@ namespace Poller
 					else if(XTR.Name.ToLower().Trim() == "minutes")
 					{
 						XTR.MoveToFirstAttribute();
-						string val = XTR.Value;
 						s.MinutesBetweenPolls = int.Parse(XTR.Value);
 					} 
 					else if(XTR.Name.ToLower().Trim() == "systemtray")
