@@ -35,11 +35,11 @@ namespace PollerService
     {
         if (Server != null)
         {
-            foreach (string serviceString in Server.PolledProcesses)
+            foreach (string process in Server.PolledProcesses)
             {
                 ProcessPoller pp = new ProcessPoller();
                 pp.Server = Server.ServerName;
-                pp.ProcessName = serviceString;
+                pp.ProcessName = process;
 
                 if (Server.AccessDomain != "")
                 {
@@ -115,64 +115,63 @@ namespace PollerService
             // A single ServicePoller is reused for every service. Server, name, display name and
             // credentials are reassigned each time round, so none of them carries over from the
             // previous service.
-            ServicePoller rp;
-            rp = new ServicePoller();
+            ServicePoller sp = new ServicePoller();
 
             foreach (Poller.ServiceDetails service in Server.PolledServices)
             {
-                rp.Server = Server.ServerName;
-                rp.ServiceName = service.Name;
-                rp.ServiceDisplayName = service.DisplayName;
+                sp.Server = Server.ServerName;
+                sp.ServiceName = service.Name;
+                sp.ServiceDisplayName = service.DisplayName;
 
                 if (Server.AccessDomain != "")
                 {
-                    rp.Username = Server.AccessDomain.Trim() + "\\" + Server.AccessUsername.Trim();
+                    sp.Username = Server.AccessDomain.Trim() + "\\" + Server.AccessUsername.Trim();
                 }
                 else
                 {
-                    rp.Username = Server.AccessUsername.Trim();
+                    sp.Username = Server.AccessUsername.Trim();
                 }
 
-                rp.Password = Server.AccessPassword;
+                sp.Password = Server.AccessPassword;
 
                 try
                 {
-                    rp.DoPoll();
+                    sp.DoPoll();
                 }
                 catch (UnableToPollException utp)
                 {
-                    Utilities.LogError("Unable to poll service '" + rp.ServiceName + "' on server " + rp.Server + ".  " + utp.Message, Server.ServerName);
-                    Utilities.SendEmailAlert(rp.Server, "Cannot connect to server to poll.");
+                    Utilities.LogError("Unable to poll service '" + sp.ServiceName + "' on server " + sp.Server + ".  " + utp.Message, Server.ServerName);
+                    Utilities.SendEmailAlert(sp.Server, "Cannot connect to server to poll.");
                     // As with processes, a connection failure stops the rest of this server's
                     // services for this pass.
                     return;
                 }
                 catch (ServiceNotFoundException snf)
                 {
-                    Utilities.LogError("Unable to poll service '" + rp.ServiceName + "' on server " + rp.Server + ": Service not found!  " + snf.Message, Server.ServerName);
-                    Utilities.SendEmailAlert(rp.Server, "Service " + rp.ServiceName + " not found on the server.");
+                    Utilities.LogError("Unable to poll service '" + sp.ServiceName + "' on server " + sp.Server + ": Service not found!  " + snf.Message, Server.ServerName);
+                    Utilities.SendEmailAlert(sp.Server, "Service " + sp.ServiceName + " not found on the server.");
                     continue;
                 }
                 catch (PollerDisabledException pdise)
                 {
-                    Utilities.LogError("Unable to poll service '" + rp.ServiceName + "' on server " + rp.Server + ": Registration required! " + pdise.Message, Server.ServerName);
+                    Utilities.LogError("Unable to poll service '" + sp.ServiceName + "' on server " + sp.Server + ": Registration required! " + pdise.Message, Server.ServerName);
                     return;
                 }                
 
                 // Entries are keyed by the service name, and the display name is stored with it.
-                int serviceIDInLog = Utilities.AddServiceToLogIfNotExists(rp.ServiceName, rp.ServiceDisplayName);
-                int serverIDInLog = Utilities.GetServerDatabaseID(rp.Server);
+                int serviceIDInLog = Utilities.AddServiceToLogIfNotExists(sp.ServiceName, sp.ServiceDisplayName);
+                int serverIDInLog = Utilities.GetServerDatabaseID(sp.Server);
 
                 if (serverIDInLog == -1)
                 {
-                    serverIDInLog = Utilities.AddServerDatabaseID(rp.Server);
+                    serverIDInLog = Utilities.AddServerDatabaseID(sp.Server);
                 }
 
                 string serviceStatusString = "Running";
 
-                if (rp.ServiceStatus == false)
+                if (sp.ServiceStatus == false)
                 {
-                    Utilities.SendEmailAlert(rp.Server, "Service '" + rp.ServiceDisplayName + "' is not running on the server. (Service is stopped)");
+                    Utilities.SendEmailAlert(sp.Server, "Service '" + sp.ServiceDisplayName + "' is not running on the server. (Service is stopped)");
                     serviceStatusString = "Stopped";
                 }
                 Utilities.AddServiceLogEntry(serviceIDInLog, serverIDInLog, serviceStatusString);
