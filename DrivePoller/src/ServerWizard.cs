@@ -20,7 +20,7 @@ namespace DrivePoller
         /// </summary>
         public delegate void UpdateUICallBack(List<String> drives);
         public delegate void UpdateServiceListCallBack(List<ServiceDetails> services);
-        public delegate void UpdateProcessListCallBack(List<String> services);
+        public delegate void UpdateProcessListCallBack(List<String> processes);
 
         private IContainer components;
         private Label label1;
@@ -105,14 +105,14 @@ namespace DrivePoller
 
             // Saved items are added and preselected. Pressing the update button without opening a
             // tab therefore keeps the existing selection.
-            foreach (String path in info.PolledDrives)
+            foreach (String drive in info.PolledDrives)
             {
-                listDrives.Items.Add(path);
+                listDrives.Items.Add(drive);
                 listDrives.SelectedIndices.Add(listDrives.Items.Count - 1);
             }
-            foreach (String path in info.PolledProcesses)
+            foreach (String process in info.PolledProcesses)
             {
-                listProcesses.Items.Add(path);
+                listProcesses.Items.Add(process);
                 listProcesses.SelectedIndices.Add(listProcesses.Items.Count - 1);
             }
             foreach (ServiceDetails service in info.PolledServices)
@@ -395,7 +395,7 @@ namespace DrivePoller
             this.checkIncludeNetwork.TabIndex = 4;
             this.checkIncludeNetwork.Text = "Include Mapped Drives";
             this.checkIncludeNetwork.UseVisualStyleBackColor = true;
-            this.checkIncludeNetwork.CheckedChanged += new EventHandler(this.checkBox1_CheckedChanged);
+            this.checkIncludeNetwork.CheckedChanged += new EventHandler(this.checkIncludeNetwork_CheckedChanged);
             // 
             // btnReloadDrives
             // 
@@ -926,7 +926,7 @@ namespace DrivePoller
             fullRefresh = false;
             processesListed = true;
         }
-        public void ShowServiceListError(List<ServiceDetails> drives)
+        public void ShowServiceListError(List<ServiceDetails> services)
         {
             listServices.Items.Clear();
             listServices.Items.Add("Error. Use 'Test Login' on first tab.");
@@ -937,11 +937,11 @@ namespace DrivePoller
         /// i in the other. With fullRefresh false, a row is reselected when its service Name
         /// matches one saved in si.PolledServices.
         /// </summary>
-        public void UpdateServiceList(List<ServiceDetails> drives)
+        public void UpdateServiceList(List<ServiceDetails> services)
         {
             listServices.Items.Clear();
             serviceValues.Clear();
-            foreach (ServiceDetails s in drives)
+            foreach (ServiceDetails s in services)
             {
                 listServices.Items.Add(s.DisplayName);
                 serviceValues.Add(s.Name);
@@ -1000,7 +1000,7 @@ namespace DrivePoller
             if (txtHostname.Text.Trim() == "")
             {
                 MessageBox.Show("You must enter a hostname or IP address to monitor.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                return; ;
+                return;
             }
             // A blank username is allowed but needs confirmation. Without credentials the
             // background monitoring service cannot connect.
@@ -1086,7 +1086,7 @@ namespace DrivePoller
         /// <summary>
         /// Reloads the drives so the mapped-drive choice takes effect.
         /// </summary>
-        private void checkBox1_CheckedChanged(object sender, EventArgs e)
+        private void checkIncludeNetwork_CheckedChanged(object sender, EventArgs e)
         {
             PopulateDriveList();
         }
